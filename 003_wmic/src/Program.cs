@@ -39,6 +39,7 @@ namespace wmic
         static ConnectionOptions aConnectionOptions;
         static program_args localargs = new program_args();
         static string logfile = "log_output_file";
+        static string logfile_setting;
         static string logoutput_work = "log_output";
         static bool logoutput = true;
 
@@ -48,7 +49,7 @@ namespace wmic
             // get configuration
             NameValueCollection appSettings = ConfigurationManager.AppSettings;
 
-            string logfile_setting = appSettings[Program.logfile];
+            logfile_setting = appSettings[Program.logfile];
 
             // bool.Parse throws when the "log_output" setting is missing or not "true"/"false",
             // before any argument is read.
@@ -171,11 +172,11 @@ namespace wmic
             {
                 // Each log line reopens the file in append mode, so earlier runs are kept and
                 // nothing stays open between calls.
-                using (StreamWriter w = File.AppendText(Program.logfile))
+                using (StreamWriter w = File.AppendText(Program.logfile_setting))
                 {
                     // The line text is appended after the format string is built, so braces in the
                     // message are written literally rather than parsed as placeholders.
-                    w.WriteLine(String.Format("{0} {1} " + line, System.DateTime.Now.ToLongTimeString(), System.DateTime.Now.ToLongDateString()));
+                    w.WriteLine(String.Format("{0} {1} ", System.DateTime.Now.ToLongTimeString(), System.DateTime.Now.ToLongDateString()) + line);
                 }
             }
         }
@@ -219,7 +220,7 @@ namespace wmic
             {
                 // The value that follows "-u" holds the password, so it is masked in the log here
                 // and in the argument dump above.
-                wmic.Program.Wlog(string.Format("Argument : " + (nextarg_use ? "****" : pname)));
+                wmic.Program.Wlog(string.Format("Argument : {0}", (nextarg_use ? "****" : pname)));
                 // Arguments are matched case-insensitively and ignoring surrounding spaces, so
                 // "-U" and " --Namespace" are recognised.
                 switch (pname.ToLower().Trim())
@@ -298,27 +299,27 @@ namespace wmic
                                 {
                                     localargs.ns = pname;
                                 }
-                                wmic.Program.Wlog(string.Format("ns set to : " + localargs.ns));
+                                wmic.Program.Wlog(string.Format("ns set to : {0}", localargs.ns));
 
                                 localargs.ns = localargs.ns.Replace('/', '\\');
-                                wmic.Program.Wlog(string.Format("ns corrected into " + localargs.ns));
+                                wmic.Program.Wlog(string.Format("ns corrected into {0}", localargs.ns));
                                 
                                 nextarg_ns = false;                                
                             }
                             // Analyse what can be a host
-                            else if (pname.StartsWith("\\\\\\\\") || pname.StartsWith("//"))
+                            else if (pname.StartsWith("\\\\") || pname.StartsWith("//"))
                             {
                                 // Only the first two characters of the argument are dropped before
                                 // the rest is kept as the host name, so "//server" gives "server".
                                 localargs.hostname = pname.Substring(2); // remove the two first anti-slash
-                                wmic.Program.Wlog(string.Format("Hostname set to : " + localargs.hostname));
+                                wmic.Program.Wlog(string.Format("Hostname set to : {0}", localargs.hostname));
                             }
 
                             // Analyse what can be a query
                             else
                             {
                                 localargs.query = pname;
-                                wmic.Program.Wlog(string.Format("Query set to : " + localargs.query));
+                                wmic.Program.Wlog(string.Format("Query set to : {0}", localargs.query));
                             }
 
                             break;
