@@ -12,8 +12,9 @@ public class WmicTests : IDisposable
     [Fact]
     public void PrintsTheTableForALiveProcess()
     {
-        var result = tool.Run("//localhost", $"select Name, ProcessId from Win32_Process where ProcessId = {sleeper.Id}");
-        Assert.Equal((0, $"CLASS: Win32_Process\nName|ProcessId\nsleep|{sleeper.Id}\n"), result);
+        string query = $"select Name, ProcessId from Win32_Process where ProcessId = {sleeper.Id}";
+        Assert.Equal((0, $"CLASS: Win32_Process\nName|ProcessId\nsleep|{sleeper.Id}\n"), tool.Run("//localhost", query));
+        Assert.Equal(tool.Run("//localhost", query), tool.Run(query));
     }
 
     [Fact]

@@ -189,8 +189,9 @@ namespace wmic
             bool user_specified = false;
 
             // Defaults are set before parsing so a missing "--namespace" still yields a usable
-            // scope path.
+            // scope path, and a missing host means this machine.
             localargs.ns = "\\root\\cimv2";
+            localargs.hostname = "localhost";
             // print arguments if log is in use
             if (logoutput)
             {
