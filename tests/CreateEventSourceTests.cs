@@ -1,7 +1,7 @@
 public class CreateEventSourceTests
 {
     [Fact]
-    public void RegistersTheSourceQuietlyAndOnlyPrintsErrors()
+    public void RegistersTheSourceQuietlyAndFailsOnErrors()
     {
         var tool = new Tool("001_CreateEventSource", "CreateEventSource");
         string store = Directory.CreateDirectory(Path.Combine(tool.WorkDir, "store")).FullName;
@@ -15,7 +15,7 @@ public class CreateEventSourceTests
         File.WriteAllText(file, "");
         tool.Env["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(file, "store");
         var (code, output) = tool.Run();
-        Assert.Equal(0, code);
+        Assert.Equal(1, code);
         Assert.Contains(file + "' already exists", output);
     }
 }

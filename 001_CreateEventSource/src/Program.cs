@@ -24,8 +24,9 @@ namespace CreateEventSource
             }  
             catch (Exception ex)
             {
-                // Errors are only printed, so the exit code stays zero.
+                // Errors are printed, and the exit code 1 tells callers the source isn't registered.
                 Console.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
         }
     }
