@@ -13,8 +13,9 @@ public class WmicTests : IDisposable
     public void PrintsTheTableForALiveProcess()
     {
         string query = $"select Name, ProcessId from Win32_Process where ProcessId = {sleeper.Id}";
-        Assert.Equal((0, $"CLASS: Win32_Process\nName|ProcessId\nsleep|{sleeper.Id}\n"), tool.Run("//localhost", query));
-        Assert.Equal(tool.Run("//localhost", query), tool.Run(query));
+        var table = (0, $"CLASS: Win32_Process\nName|ProcessId\nsleep|{sleeper.Id}\n");
+        Assert.Equal(table, tool.Run("//localhost", query));
+        Assert.Equal(table, tool.Run(query));
     }
 
     [Fact]
