@@ -38,9 +38,9 @@ namespace wmic
     {
         static ConnectionOptions aConnectionOptions;
         static program_args localargs = new program_args();
-        static string logfile = "log_output_file";
+        static string logfile_key = "log_output_file";
         static string logfile_setting;
-        static string logoutput_work = "log_output";
+        static string logoutput_key = "log_output";
         static bool logoutput = true;
 
         static void Main(string[] args)
@@ -49,11 +49,11 @@ namespace wmic
             // get configuration
             NameValueCollection appSettings = ConfigurationManager.AppSettings;
 
-            logfile_setting = appSettings[Program.logfile];
+            logfile_setting = appSettings[Program.logfile_key];
 
             // bool.Parse throws when the "log_output" setting is missing or not "true"/"false",
             // before any argument is read.
-            Program.logoutput = bool.Parse(appSettings[Program.logoutput_work]);
+            Program.logoutput = bool.Parse(appSettings[Program.logoutput_key]);
 
             // parse command line arguments
             parse_args(args);
