@@ -184,7 +184,7 @@ namespace wmic
 
         private static void parse_args(string[] args)
         {
-            bool nextarg_use = false;
+            bool nextarg_user = false;
             bool nextarg_ns = false;
             bool user_specified = false;
 
@@ -221,7 +221,7 @@ namespace wmic
             {
                 // The value that follows "-u" holds the password, so it is masked in the log here
                 // and in the argument dump above.
-                wmic.Program.Wlog(string.Format("Argument : {0}", (nextarg_use ? "****" : pname)));
+                wmic.Program.Wlog(string.Format("Argument : {0}", (nextarg_user ? "****" : pname)));
                 // Arguments are matched case-insensitively and ignoring surrounding spaces, so
                 // "-U" and " --Namespace" are recognised.
                 switch (pname.ToLower().Trim())
@@ -231,19 +231,19 @@ namespace wmic
                         nextarg_ns = true;
                         break;  // The next argument will be the namespace
                     case "-u":
-                        nextarg_use = true;
+                        nextarg_user = true;
                         break; // the next argument will be user
                     default:
                         {
                             // Each flag consumes exactly one following argument; any other
                             // argument that is neither a flag value nor a host is taken as the
                             // query, and a later one replaces an earlier one.
-                            if (nextarg_use == true)
+                            if (nextarg_user == true)
                             {
                                 wmic.Program.Wlog(string.Format("Processing the user"));
 
                                 // Analyse the user
-                                nextarg_use = false;
+                                nextarg_user = false;
                                 // Set the local user
                                 localargs.domain = "";
                                 localargs.user = "";
