@@ -87,10 +87,9 @@ namespace wget
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
 
-                Process p = new Process();
                 // Process.Start returns the running process; waiting keeps the tool from exiting
                 // before extraction ends, and the script's exit code is never checked.
-                p = Process.Start(startInfo);
+                Process p = Process.Start(startInfo);
                 p.WaitForExit();
             }
             catch (Exception e)
